@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework.Input;
 namespace Mellavo
 {
     // ---- entities ----
-    class Enemy { public int Type,Facing,State,Kind; public bool Boss,Dead,HasActed,Aggro; public float X,Y,VelocityX,VelocityY,Hp,MaxHp,Speed,Scale,Timer,Flash,Walk,MoveSpeed,MinGap,MaxGap,Phase,Cnt,Air; public float Alpha=1f; }
+    class Enemy { public int Type,Facing,State,Kind,Cnt; public bool Boss,Dead,HasActed,Aggro; public float X,Y,VelocityX,VelocityY,Hp,MaxHp,Speed,Scale,Timer,Flash,Walk,MoveSpeed,MinGap,MaxGap,Phase,Air; public float Alpha=1f; }
     class Proj { public string Key; public bool IsPlayerOwned,Spent; public float X,Y,VelocityX,VelocityY,Life,Radius,Damage,SpawnTime; }
     class Clone { public float X,Lifetime,Cooldown,Time,MoveSpeed; public int Facing;
         public float AttackTime=-1f; }
