@@ -18,7 +18,11 @@ namespace Mellavo.Tests
         public const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
         public readonly object O;
         public R(object o) { O = o; }
-        FieldInfo Fi(string n) => O.GetType().GetField(n, All) ?? throw new MissingFieldException(O.GetType().Name, n);
+        FieldInfo Fi(string n)
+        {
+            for (var t = O.GetType(); t != null; t = t.BaseType) if (t.GetField(n, All) is FieldInfo f) return f;
+            throw new MissingFieldException(O.GetType().Name, n);
+        }
         public float this[string n]
         {
             get => Convert.ToSingle(Fi(n).GetValue(O));
@@ -83,7 +87,21 @@ namespace Mellavo.Tests
             Place(keep["X"] + dx);
             return keep;
         }
+        // Puts a new entity of the game (a Proj, say) into one of its lists.
+        public R Add(string list, string type)
+        {
+            var o = Activator.CreateInstance(typeof(Game1).Assembly.GetType("Mellavo." + type));
+            Me.Get<IList>(list).Add(o);
+            return new R(o);
+        }
         public void Place(float x, float y = G) { P["X"] = x; P["Y"] = y; P["VelocityX"] = 0; P["VelocityY"] = 0; }
-        public void Dispose() => Game.Dispose();
+        public void Dispose()
+        {
+            Game.Dispose();
+            // MonoGame shuts OpenAL down with the game but keeps it marked as started; a new game in this process
+            // opens it again, as a new run of the program would.
+            var sound = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Audio.SoundEffect").GetField("_systemState", R.All);
+            sound.SetValue(null, Enum.ToObject(sound.FieldType, 0));
+        }
     }
 }
