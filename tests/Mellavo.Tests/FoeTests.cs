@@ -84,14 +84,19 @@ namespace Mellavo.Tests
             Assert.Equal("1", File.ReadAllText(Run.SaveFile));
         }
 
+        static void ReachTheOpenGate(Run run, float seconds)
+        {
+            run.Foes.Clear();
+            run.Me.Set("bossDead", true);
+            run.Place(run.Lvl["GateX"] - 30);
+            run.Seconds(seconds, Keys.D);
+        }
+
         [Fact]
         public void AfterAWinEnterLoadsTheNextLevel()
         {
             using var run = new Run();
-            run.Foes.Clear();
-            run.Me.Set("bossDead", true);
-            run.Place(run.Lvl["GateX"] - 30);
-            run.Seconds(.2f, Keys.D);
+            ReachTheOpenGate(run, .2f);
             Assert.Equal("win", run.State);
             run.Press(Keys.Enter); // too soon
             Assert.Equal("win", run.State);
@@ -106,10 +111,7 @@ namespace Mellavo.Tests
         public void AfterTheLastLevelTheJourneyEndsAndStartsOver()
         {
             using var run = new Run("2");
-            run.Foes.Clear();
-            run.Me.Set("bossDead", true);
-            run.Place(run.Lvl["GateX"] - 30);
-            run.Seconds(1.2f, Keys.D);
+            ReachTheOpenGate(run, 1.2f);
             run.Press(Keys.Enter);
             Assert.Equal("end", run.State);
             Assert.Equal("0", File.ReadAllText(Run.SaveFile));

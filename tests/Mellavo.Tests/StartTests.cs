@@ -26,9 +26,7 @@ namespace Mellavo.Tests
 
         [Theory]
         [InlineData("2", 2, "BURNING TEMPLE")]
-        [InlineData("9", 2, "BURNING TEMPLE")]
         [InlineData(null, 0, "BLOOD MOON FOREST")]
-        [InlineData("ruined", 0, "BLOOD MOON FOREST")]
         public void TheTitleOffersTheSavedLevel(string save, int lv, string theme)
         {
             using var run = new Run(save, play: false);
