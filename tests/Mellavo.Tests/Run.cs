@@ -77,7 +77,6 @@ namespace Mellavo.Tests
         public void Seconds(float s, params Keys[] held) => Frames((int)MathF.Round(s * 60), held);
         public void Press(Keys k) { Frames(1, k); Frames(1); }
         public void Draw() => typeof(Game1).GetMethod("Draw", R.All).Invoke(Game, new object[] { new GameTime(total, TimeSpan.FromSeconds(1 / 60.0)) });
-        public void Call(string method, params object[] args) => typeof(Game1).GetMethod(method, R.All).Invoke(Game, args);
 
         // Keeps one foe of the level (the first that matches), takes the rest away, and sets the reaper dx from it.
         public R Only(Func<R, bool> pick, float dx)

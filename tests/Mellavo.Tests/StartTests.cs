@@ -14,7 +14,7 @@ namespace Mellavo.Tests
         static string Theme(Run run) => run.Lvl.Of("ThemeData").Get<string>("Name");
 
         [Fact]
-        public void StartsOnTheTitleWithLevelOneLoaded()
+        public void StartsOnTheTitleWithLevelOneLoaded() // with no save file
         {
             using var run = new Run(play: false);
             for (int i = 0; i < 5; i++) run.Game.RunOneFrame();
@@ -24,15 +24,13 @@ namespace Mellavo.Tests
             Assert.NotNull(run.Me.Get<object>("font"));
         }
 
-        [Theory]
-        [InlineData("2", 2, "BURNING TEMPLE")]
-        [InlineData(null, 0, "BLOOD MOON FOREST")]
-        public void TheTitleOffersTheSavedLevel(string save, int lv, string theme)
+        [Fact]
+        public void TheTitleOffersTheSavedLevel()
         {
-            using var run = new Run(save, play: false);
+            using var run = new Run("2", play: false);
             Assert.Equal("title", run.State);
-            Assert.Equal(lv, run.Me.Get<int>("lv"));
-            Assert.Equal(theme, Theme(run));
+            Assert.Equal(2, run.Me.Get<int>("lv"));
+            Assert.Equal("BURNING TEMPLE", Theme(run));
         }
 
         [Fact]
