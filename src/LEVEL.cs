@@ -2,7 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System;
 using System.Collections.Generic;
-namespace Mellavo
+namespace Mellavo.Legacy
 {
     public class Theme { public string Name; public Color SkyTop, SkyMiddle, SkyBottom, Far, Mid, Near, Ground, Accent, Fog, Moon; public int Style; }
     public class Plat { public float X, Y, Width; }

@@ -1,6 +1,6 @@
 using Microsoft.Xna.Framework;
 using System;
-namespace Mellavo
+namespace Mellavo.Legacy
 {
     static class LevelGen
     {
