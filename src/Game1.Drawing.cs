@@ -451,10 +451,10 @@ namespace Mellavo
             }
             foreach (var e in fx)
             {
-                float u = 1 - e.Life / e.Scale;
-                if (e.Key == "arc") { float r = e.Rotation; Cres(e.X, e.Y, r * (0.7f + 0.4f * u) * 0.95f, r * 0.95f, e.Frame * (MathF.PI + e.Alpha), e.Frame < 0, Ad(e.Color, 1 - u)); Cres(e.X, e.Y, r * (0.7f + 0.4f * u) * 0.8f, r * 0.8f, e.Frame * (MathF.PI + e.Alpha), e.Frame < 0, Ad(WH, (1 - u) * .8f)); }
-                else if (e.Key == "ring") { float r = e.Rotation * MathF.Sqrt(u), th = 10 * (1 - u) + 1; for (int i = 0; i < 40; i++) { float aa = i * 6.283f / 40; Box(e.X + MathF.Cos(aa) * r, e.Y + MathF.Sin(aa) * r, th * 2.4f, th, aa + 1.57f, Ad(e.Color, 1 - u)); } }
-                else if (e.Key == "ghost") { if (e.Expired) Box(e.X, e.Y - 50, 28, 100, 0, Ad(e.Color, .35f * (1 - u))); else Reaper(e.X, e.Y, e.Frame, .4f * (1 - u), 0, 0, false, -1, 0, false, e.Color, 1, false); }
+                float u = 1 - e.Life / e.MaxLife;
+                if (e.Key == "arc") { float r = e.Radius; Cres(e.X, e.Y, r * (0.7f + 0.4f * u) * 0.95f, r * 0.95f, e.Facing * (MathF.PI + e.Angle), e.Facing < 0, Ad(e.Color, 1 - u)); Cres(e.X, e.Y, r * (0.7f + 0.4f * u) * 0.8f, r * 0.8f, e.Facing * (MathF.PI + e.Angle), e.Facing < 0, Ad(WH, (1 - u) * .8f)); }
+                else if (e.Key == "ring") { float r = e.Radius * MathF.Sqrt(u), th = 10 * (1 - u) + 1; for (int i = 0; i < 40; i++) { float aa = i * 6.283f / 40; Box(e.X + MathF.Cos(aa) * r, e.Y + MathF.Sin(aa) * r, th * 2.4f, th, aa + 1.57f, Ad(e.Color, 1 - u)); } }
+                else if (e.Key == "ghost") { if (e.IsFoe) Box(e.X, e.Y - 50, 28, 100, 0, Ad(e.Color, .35f * (1 - u))); else Reaper(e.X, e.Y, e.Facing, .4f * (1 - u), 0, 0, false, -1, 0, false, e.Color, 1, false); }
             }
             foreach (var p in pt) if (!p.IsDark) { float u = Cl(p.Life / p.Mass, 0, 1); Glow(p.X, p.Y, p.Size * (0.6f + u) * 2.4f, Ad(p.Color, u)); }
         }

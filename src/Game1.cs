@@ -209,8 +209,8 @@ namespace Mellavo
                 pt.Add(new Part { X = X, Y = Y, VelocityX = MathF.Cos(a) * p, VelocityY = MathF.Sin(a) * p, Life = Rf(.4f, 1) * life, Mass = life, Size = Rf(.5f, 1) * sz, Color = col, Gravity = g });
             }
         }
-        void Arc(float X, float Y, int f, float r, Color c, float l = .22f, float a = 0) { fx.Add(new Effect { Key = "arc", X = X, Y = Y, Frame = f, Rotation = r, Life = l, Scale = l, Color = c, Alpha = a }); }
-        void Ring(float X, float Y, float r, Color c, float l = .5f) { fx.Add(new Effect { Key = "ring", X = X, Y = Y, Rotation = r, Life = l, Scale = l, Color = c }); }
+        void Arc(float X, float Y, int f, float r, Color c, float l = .22f, float a = 0) { fx.Add(new Effect { Key = "arc", X = X, Y = Y, Facing = f, Radius = r, Life = l, MaxLife = l, Color = c, Angle = a }); }
+        void Ring(float X, float Y, float r, Color c, float l = .5f) { fx.Add(new Effect { Key = "ring", X = X, Y = Y, Radius = r, Life = l, MaxLife = l, Color = c }); }
         void Smoke(float X, float Y, float vx)
         {
             if (pt.Count >= 2200) return; pt.Add(new Part { X = X, Y = Y, VelocityX = vx + Rf(-20, 20), VelocityY = Rf(-70, -15), Life = Rf(.6f, 1.1f), Mass = 1.1f, Size = Rf(12, 24), Color = new Color(10, 5, 18), Gravity = -30, IsDark = true });
@@ -324,7 +324,7 @@ namespace Mellavo
             else if (e.State == 2)
             {
                 e.Air += dt;
-                fx.Add(new Effect { Key = "ghost", X = e.X, Y = e.Y, Frame = e.Facing, Life = .2f, Scale = .2f, Color = RD, Expired = true });
+                fx.Add(new Effect { Key = "ghost", X = e.X, Y = e.Y, Facing = e.Facing, Life = .2f, MaxLife = .2f, Color = RD, IsFoe = true });
                 if (!e.HasActed && ad < 70 && Math.Abs(P.Y - e.Y) < 130) { e.HasActed = true; HurtP(13, e.Facing); }
                 if (e.Air > .15f && e.Y >= G) { e.State = 3; e.Timer = .6f; e.VelocityX = 0; e.HasActed = false; }
             }
@@ -430,7 +430,7 @@ namespace Mellavo
             {
                 P.Inv -= dt; P.DashCooldown -= dt; P.KickCooldown -= dt; P.ComboTimer -= dt;
                 bool was = P.Ground; float oldvy = P.VelocityY;
-                if (P.Dash > 0) { P.Dash -= dt; P.X += P.Facing * 1200 * dt; P.VelocityY = 0; fx.Add(new Effect { Key = "ghost", X = P.X, Y = P.Y, Frame = P.Facing, Life = .3f, Scale = .3f, Color = PU }); }
+                if (P.Dash > 0) { P.Dash -= dt; P.X += P.Facing * 1200 * dt; P.VelocityY = 0; fx.Add(new Effect { Key = "ghost", X = P.X, Y = P.Y, Facing = P.Facing, Life = .3f, MaxLife = .3f, Color = PU }); }
                 else
                 {
                     float accel = P.Charge > 0 ? .35f : (P.Attack > 0 ? .65f : 1f);

@@ -12,7 +12,7 @@ namespace Mellavo
     class Clone { public float X,Lifetime,Cooldown,Time,MoveSpeed; public int Facing;
         public float AttackTime=-1f; }
     class Part { public float X,Y,VelocityX,VelocityY,Life,Mass,Size,Gravity; public Color Color; public bool IsDark; }
-    class Effect { public string Key; public float X,Y,Rotation,Life,Scale,Alpha; public int Frame; public Color Color; public bool Expired; }
+    class Effect { public string Key; public float X,Y,Radius,Life,MaxLife,Angle; public int Facing; public Color Color; public bool IsFoe; }
     class Trail { public Vector2 Start,End; public float Length; public bool IsBroken; }
 
     class Player

@@ -24,7 +24,7 @@ namespace Mellavo.Legacy
     public class Proj { public bool IsPlayerOwned; public string Key = "ras"; public float X, Y, VelocityX, VelocityY, Life, Radius, Damage, SpawnTime; public bool Spent; }
     public class Clone { public float X, Lifetime, Cooldown, Time, MoveSpeed, AttackTime = -1; public int Facing = 1; }
     public class Part { public float X, Y, VelocityX, VelocityY, Life, Mass, Size; public Color Color; public float Gravity; public bool IsDark; }
-    public class Effect { public string Key; public float X, Y, Rotation = 60, Life, Scale, Alpha; public int Frame; public Color Color = Color.White; public bool Expired; }
+    public class Effect { public string Key; public float X, Y, Radius = 60, Life, MaxLife, Angle; public int Facing; public Color Color = Color.White; public bool IsFoe; }
     public class Trail { public Vector2 Start, End; public float Length; public bool IsBroken; }
     public class Level
     {
