@@ -438,12 +438,12 @@ namespace Mellavo
         }
         void DrawFx()
         {
-            foreach (var p in pt) { if (p.IsDark) { float u = Cl(p.Life / p.Mass, 0, 1); Circ(p.X, p.Y, p.Size, p.Color * (u * .55f)); } }   // low smoke under
+            foreach (var p in pt) { if (p.IsDark) { float u = Cl(p.Life / p.MaxLife, 0, 1); Circ(p.X, p.Y, p.Size, p.Color * (u * .55f)); } }   // low smoke under
             for (int i = 1; i < trail.Count; i++)
             {
                 var b = trail[i]; if (b.IsBroken) continue;
                 var a = trail[i - 1];
-                float u = Cl(b.Length / 0.3f, 0, 1);
+                float u = Cl(b.Life / 0.3f, 0, 1);
                 var col = Color.Lerp(CY, VI, 0.35f);
                 Ln(a.End, b.End, 22f * u, Ad(col, .55f * u));   // outer halo
                 Ln(a.End, b.End, 8f * u, Ad(WH, .9f * u));      // bright core
@@ -456,7 +456,7 @@ namespace Mellavo
                 else if (e.Key == "ring") { float r = e.Radius * MathF.Sqrt(u), th = 10 * (1 - u) + 1; for (int i = 0; i < 40; i++) { float aa = i * 6.283f / 40; Box(e.X + MathF.Cos(aa) * r, e.Y + MathF.Sin(aa) * r, th * 2.4f, th, aa + 1.57f, Ad(e.Color, 1 - u)); } }
                 else if (e.Key == "ghost") { if (e.IsFoe) Box(e.X, e.Y - 50, 28, 100, 0, Ad(e.Color, .35f * (1 - u))); else Reaper(e.X, e.Y, e.Facing, .4f * (1 - u), 0, 0, false, -1, 0, false, e.Color, 1, false); }
             }
-            foreach (var p in pt) if (!p.IsDark) { float u = Cl(p.Life / p.Mass, 0, 1); Glow(p.X, p.Y, p.Size * (0.6f + u) * 2.4f, Ad(p.Color, u)); }
+            foreach (var p in pt) if (!p.IsDark) { float u = Cl(p.Life / p.MaxLife, 0, 1); Glow(p.X, p.Y, p.Size * (0.6f + u) * 2.4f, Ad(p.Color, u)); }
         }
         void DrawWorld()
         {

@@ -206,14 +206,14 @@ namespace Mellavo
             for (int i = 0; i < n && pt.Count < 2200; i++)
             {
                 float a = Rf(0, 6.283f), p = Rf(.2f, 1) * sp;
-                pt.Add(new Part { X = X, Y = Y, VelocityX = MathF.Cos(a) * p, VelocityY = MathF.Sin(a) * p, Life = Rf(.4f, 1) * life, Mass = life, Size = Rf(.5f, 1) * sz, Color = col, Gravity = g });
+                pt.Add(new Part { X = X, Y = Y, VelocityX = MathF.Cos(a) * p, VelocityY = MathF.Sin(a) * p, Life = Rf(.4f, 1) * life, MaxLife = life, Size = Rf(.5f, 1) * sz, Color = col, Gravity = g });
             }
         }
         void Arc(float X, float Y, int f, float r, Color c, float l = .22f, float a = 0) { fx.Add(new Effect { Key = "arc", X = X, Y = Y, Facing = f, Radius = r, Life = l, MaxLife = l, Color = c, Angle = a }); }
         void Ring(float X, float Y, float r, Color c, float l = .5f) { fx.Add(new Effect { Key = "ring", X = X, Y = Y, Radius = r, Life = l, MaxLife = l, Color = c }); }
         void Smoke(float X, float Y, float vx)
         {
-            if (pt.Count >= 2200) return; pt.Add(new Part { X = X, Y = Y, VelocityX = vx + Rf(-20, 20), VelocityY = Rf(-70, -15), Life = Rf(.6f, 1.1f), Mass = 1.1f, Size = Rf(12, 24), Color = new Color(10, 5, 18), Gravity = -30, IsDark = true });
+            if (pt.Count >= 2200) return; pt.Add(new Part { X = X, Y = Y, VelocityX = vx + Rf(-20, 20), VelocityY = Rf(-70, -15), Life = Rf(.6f, 1.1f), MaxLife = 1.1f, Size = Rf(12, 24), Color = new Color(10, 5, 18), Gravity = -30, IsDark = true });
         }
         void Die()
         {
@@ -428,7 +428,7 @@ namespace Mellavo
             bool al = Dn(Keys.A) || Dn(Keys.Left); int mx = (Dn(Keys.D) || Dn(Keys.Right) ? 1 : 0) - (al ? 1 : 0);
             if (!P.Dead)
             {
-                P.Inv -= dt; P.DashCooldown -= dt; P.KickCooldown -= dt; P.ComboTimer -= dt;
+                P.Inv -= dt; P.DashCooldown -= dt; P.KunaiCooldown -= dt; P.ComboTimer -= dt;
                 bool was = P.Ground; float oldvy = P.VelocityY;
                 if (P.Dash > 0) { P.Dash -= dt; P.X += P.Facing * 1200 * dt; P.VelocityY = 0; fx.Add(new Effect { Key = "ghost", X = P.X, Y = P.Y, Facing = P.Facing, Life = .3f, MaxLife = .3f, Color = PU }); }
                 else
@@ -459,8 +459,8 @@ namespace Mellavo
                     float dur = P.Combo == 2 ? .42f : .28f; P.AttackTimer += dt; P.Attack -= dt;
                     float sw = P.AttackTimer / dur;
                     Vector2[] m = ScytheGeom(P.X, P.Y, P.Facing, 1f, ScytheAng(sw, P.Combo, false, false, false, t), sw, out _, out _, out _);
-                    trail.Add(new Trail { Start = m[6], End = m[12], Length = .3f, IsBroken = P.AttackTimer <= dt * 1.5f });
-                    if (rnd.NextDouble() < .8) pt.Add(new Part { X = m[12].X, Y = m[12].Y, VelocityX = Rf(-40, 40), VelocityY = Rf(-80, -20), Life = .5f, Mass = .5f, Size = 5, Color = P.Combo == 2 ? VI : CY, Gravity = -60 });
+                    trail.Add(new Trail { Start = m[6], End = m[12], Life = .3f, IsBroken = P.AttackTimer <= dt * 1.5f });
+                    if (rnd.NextDouble() < .8) pt.Add(new Part { X = m[12].X, Y = m[12].Y, VelocityX = Rf(-40, 40), VelocityY = Rf(-80, -20), Life = .5f, MaxLife = .5f, Size = 5, Color = P.Combo == 2 ? VI : CY, Gravity = -60 });
                     if (P.Hit) if (P.AttackTimer > (P.Combo == 2 ? .17f : .11f)) { P.Hit = false; SlashHit(); }
                 }
                 if (Pr(Keys.J) && P.Dash <= 0 && P.Charge <= 0) if (P.Attack <= 0 || P.AttackTimer > .18f)
@@ -468,12 +468,12 @@ namespace Mellavo
                         P.Combo = P.ComboTimer > 0 ? (P.Combo + 1) % 3 : 0; P.Attack = P.Combo == 2 ? .42f : .28f; P.AttackTimer = 0; P.Hit = true; P.ComboTimer = .75f;
                         P.VelocityX = P.Facing * (P.Combo == 2 ? 450 : 280);
                     }
-                if (Pr(Keys.K) && P.KickCooldown <= 0 && P.Dash <= 0) { P.KickCooldown = .2f; foreach (float dy in new[] { -.12f, 0, .12f }) proj.Add(new Proj { IsPlayerOwned = true, Key = "kunai", X = P.X + P.Facing * 30, Y = P.Y - 72, VelocityX = P.Facing * 1150, VelocityY = dy * 1150 * .6f, Damage = 9, Life = 1.1f, Radius = 8 }); Sfx("kunai", P.X); }
+                if (Pr(Keys.K) && P.KunaiCooldown <= 0 && P.Dash <= 0) { P.KunaiCooldown = .2f; foreach (float dy in new[] { -.12f, 0, .12f }) proj.Add(new Proj { IsPlayerOwned = true, Key = "kunai", X = P.X + P.Facing * 30, Y = P.Y - 72, VelocityX = P.Facing * 1150, VelocityY = dy * 1150 * .6f, Damage = 9, Life = 1.1f, Radius = 8 }); Sfx("kunai", P.X); }
                 if (Dn(Keys.L) && P.Energy >= 25 && P.Attack <= 0 && P.Dash <= 0)
                 {
                     P.Charge = Math.Min(1.5f, P.Charge + dt);
                     float a = Rf(0, 6.283f), r = Rf(60, 120);
-                    pt.Add(new Part { X = P.X + P.Facing * 45 + MathF.Cos(a) * r, Y = P.Y - 75 + MathF.Sin(a) * r, VelocityX = -MathF.Cos(a) * r * 4, VelocityY = -MathF.Sin(a) * r * 4, Life = .25f, Mass = .25f, Size = 3, Color = CY });
+                    pt.Add(new Part { X = P.X + P.Facing * 45 + MathF.Cos(a) * r, Y = P.Y - 75 + MathF.Sin(a) * r, VelocityX = -MathF.Cos(a) * r * 4, VelocityY = -MathF.Sin(a) * r * 4, Life = .25f, MaxLife = .25f, Size = 3, Color = CY });
                 }
                 else if (P.Charge > 0)
                 {
@@ -532,7 +532,7 @@ namespace Mellavo
                 pr.X += pr.VelocityX * dt; pr.Y += pr.VelocityY * dt;
                 if (pr.IsPlayerOwned)
                 {
-                    pt.Add(new Part { X = pr.X, Y = pr.Y, VelocityX = Rf(-30, 30), VelocityY = Rf(-30, 30), Life = .3f, Mass = .3f, Size = pr.Key == "ras" ? pr.Radius * .5f : 3, Color = CY });
+                    pt.Add(new Part { X = pr.X, Y = pr.Y, VelocityX = Rf(-30, 30), VelocityY = Rf(-30, 30), Life = .3f, MaxLife = .3f, Size = pr.Key == "ras" ? pr.Radius * .5f : 3, Color = CY });
                     foreach (var e in en)
                         if (!e.Dead && pr.Life > 0 && Math.Abs(pr.X - e.X) < 26 * e.Scale + pr.Radius && pr.Y > e.Y - 125 * e.Scale && pr.Y < e.Y + 10)
                         {
@@ -556,8 +556,8 @@ namespace Mellavo
             pt.RemoveAll(p => p.Life <= 0);
             foreach (var e in fx) e.Life -= dt;
             fx.RemoveAll(f => f.Life <= 0);
-            foreach (var e in trail) e.Length -= dt;
-            trail.RemoveAll(q => q.Length <= 0);
+            foreach (var e in trail) e.Life -= dt;
+            trail.RemoveAll(q => q.Life <= 0);
             float rise = L.ThemeData.Style == 0 ? .15f : -1;
             for (int i = 0; i < amb.GetLength(0); i++)
             {

@@ -11,13 +11,13 @@ namespace Mellavo
     class Proj { public string Key; public bool IsPlayerOwned,Spent; public float X,Y,VelocityX,VelocityY,Life,Radius,Damage,SpawnTime; }
     class Clone { public float X,Lifetime,Cooldown,Time,MoveSpeed; public int Facing;
         public float AttackTime=-1f; }
-    class Part { public float X,Y,VelocityX,VelocityY,Life,Mass,Size,Gravity; public Color Color; public bool IsDark; }
+    class Part { public float X,Y,VelocityX,VelocityY,Life,MaxLife,Size,Gravity; public Color Color; public bool IsDark; }
     class Effect { public string Key; public float X,Y,Radius,Life,MaxLife,Angle; public int Facing; public Color Color; public bool IsFoe; }
-    class Trail { public Vector2 Start,End; public float Length; public bool IsBroken; }
+    class Trail { public Vector2 Start,End; public float Life; public bool IsBroken; }
 
     class Player
     {
-        public float X,Y,VelocityX,VelocityY,Health,Energy,ComboTimer,Inv,Dash,DashCooldown,Charge,KickCooldown,CoyoteTime,Attack=0,AttackTimer=0;
+        public float X,Y,VelocityX,VelocityY,Health,Energy,ComboTimer,Inv,Dash,DashCooldown,Charge,KunaiCooldown,CoyoteTime,Attack=0,AttackTimer=0;
         public float MaxHealth=100;
         public int Facing, JumpCount, Combo;
         public bool Hit, Dead, Run, Ground;

@@ -10,7 +10,7 @@ namespace Mellavo.Legacy
     public class Player
     {
         public float X, Y = 600, VelocityX, VelocityY, Health = 100, MaxHealth = 100, Energy = 50; public int Facing = 1; public bool Ground = true, Dead, Hit, Run; public int JumpCount;
-        public float Inv, Dash, DashCooldown, KickCooldown, Attack, AttackTimer, ComboTimer, CoyoteTime, Charge; public int Combo;
+        public float Inv, Dash, DashCooldown, KunaiCooldown, Attack, AttackTimer, ComboTimer, CoyoteTime, Charge; public int Combo;
     }
     public class Enemy
     {
@@ -23,9 +23,9 @@ namespace Mellavo.Legacy
     }
     public class Proj { public bool IsPlayerOwned; public string Key = "ras"; public float X, Y, VelocityX, VelocityY, Life, Radius, Damage, SpawnTime; public bool Spent; }
     public class Clone { public float X, Lifetime, Cooldown, Time, MoveSpeed, AttackTime = -1; public int Facing = 1; }
-    public class Part { public float X, Y, VelocityX, VelocityY, Life, Mass, Size; public Color Color; public float Gravity; public bool IsDark; }
+    public class Part { public float X, Y, VelocityX, VelocityY, Life, MaxLife, Size; public Color Color; public float Gravity; public bool IsDark; }
     public class Effect { public string Key; public float X, Y, Radius = 60, Life, MaxLife, Angle; public int Facing; public Color Color = Color.White; public bool IsFoe; }
-    public class Trail { public Vector2 Start, End; public float Length; public bool IsBroken; }
+    public class Trail { public Vector2 Start, End; public float Life; public bool IsBroken; }
     public class Level
     {
         public Theme ThemeData; public float GateX;
