@@ -330,13 +330,13 @@ namespace Mellavo
 
         void DrawFoe(Enemy e)
         {
-            int ty = e.Type, f = e.Facing; bool arc = ty == 1, wr = ty == 2, fl = e.Flash > 0; float s = e.Scale;
+            int ty = e.Type, f = e.Facing; bool samurai = ty == 1, archer = ty == 2, fl = e.Flash > 0; float s = e.Scale;
             Vector2 Lc(float lx, float ly) => new Vector2(e.X + f * s * lx, e.Y + s * ly);
             float al = e.Alpha * (e.Boss && e.Kind == 1 ? .88f : 1);
             Color it, ik, io;
             if (e.Boss) { if (e.Kind == 0) { it = new Color(66, 16, 20); ik = new Color(255, 70, 30); io = OR; } else if (e.Kind == 1) { it = new Color(14, 26, 44); ik = CY; io = new Color(160, 220, 255); } else { it = new Color(46, 12, 6); ik = new Color(255, 140, 30); io = new Color(255, 210, 90); } }
-            else if (arc) { it = new Color(42, 22, 28); ik = OR; io = new Color(255, 200, 110); }
-            else if (wr) { it = new Color(28, 22, 46); ik = new Color(164, 92, 255); io = new Color(200, 160, 255); }
+            else if (samurai) { it = new Color(42, 22, 28); ik = OR; io = new Color(255, 200, 110); }
+            else if (archer) { it = new Color(28, 22, 46); ik = new Color(164, 92, 255); io = new Color(200, 160, 255); }
             else { it = new Color(14, 17, 30); ik = RD; io = new Color(110, 130, 180); }
             if (fl) it = WH;                                          // hit flash
             Color fi = it * al, dm = Color.Lerp(it, Color.Black, .5f) * al;
@@ -359,37 +359,37 @@ namespace Mellavo
                 Box(wy.X + f * 4 * s, wy.Y, 16 * s, 5 * s, 0, dm); // foot
             }
             // flowing hakama
-            float hw = wr ? 38 : arc ? 52 : 38;
+            float hw = archer ? 38 : samurai ? 52 : 38;
             for (int i = 0; i < 7; i++)
             {
                 float u = i / 6f;
                 Vector2 p = Lc(bob * .3f, -92 + u * 48);
-                Box(p, (hw - u * (arc ? 12 : 8)) * s, 8.5f * s, 0, Color.Lerp(fi, dm, u * .6f));
+                Box(p, (hw - u * (samurai ? 12 : 8)) * s, 8.5f * s, 0, Color.Lerp(fi, dm, u * .6f));
                 Box(Lc(bob * .3f + (hw - u * 8) / 2, -92 + u * 48), 2 * s, 8.5f * s, 0, Ad(ik, .4f * al));
             }
             Tri(Lc(0, -34), (hw + 4) * s, 24 * s, 3.14159f, dm);
             Box(Lc(0, -46), 34 * s, 5 * s, 0, Ad(io, .8f * al)); // obi sash
-            if (arc) // armor: chest plates and shoulder pauldrons
+            if (samurai) // armor: chest plates and shoulder pauldrons
             {
                 for (int i = 0; i < 4; i++) Box(Lc(0, -88 + i * 11), hw * s, 2.4f * s, 0, Ad(io, .5f * al));
                 foreach (int sd in new[] { -1, 1 }) { Box(Lc(sd * (hw / 2 + 3), -90), 18 * s, 14 * s, 0, Color.Lerp(fi, io * al, .25f)); Box(Lc(sd * (hw / 2 + 3), -83), 18 * s, 2.5f * s, 0, Ad(io, .8f * al)); }
             }
-            if (wr) { Box(Lc(-15, -80), 9 * s, 36 * s, f * -.3f, dm); for (int i = 0; i < 3; i++) Tri(Lc(-18 - i * 2, -100), 5 * s, 12 * s, f * -.3f, Ad(io, .5f * al)); } // blade on the back
+            if (archer) { Box(Lc(-15, -80), 9 * s, 36 * s, f * -.3f, dm); for (int i = 0; i < 3; i++) Tri(Lc(-18 - i * 2, -100), 5 * s, 12 * s, f * -.3f, Ad(io, .5f * al)); } // blade on the back
             // hair streaming back, then head, helm and eye
             for (int i = 0; i < 6; i++)
             {
                 Vector2 p = Lc(-8 - i * 9 - (hov ? 4 : 0), -92 + MathF.Sin(t * 9 + i) * 5 + i * 3 + (e.MoveSpeed != 0 ? 0 : -i));
-                if (!arc) Ln(p, Lc(-8 - (i + 1) * 9, -92 + MathF.Sin(t * 9 + i + 1) * 5 + (i + 1) * 3), 4 * s, Ad(ik, .75f * al));
+                if (!samurai) Ln(p, Lc(-8 - (i + 1) * 9, -92 + MathF.Sin(t * 9 + i + 1) * 5 + (i + 1) * 3), 4 * s, Ad(ik, .75f * al));
             }
             Circ(Lc(bob * .3f, -106), 13 * s, fi);                     // head
-            if (arc || (e.Boss && e.Kind != 1)) // horned helm
+            if (samurai || (e.Boss && e.Kind != 1)) // horned helm
             {
                 Circ(Lc(0, -112), 17 * s, Color.Lerp(fi, io * al, .20f));
                 Box(Lc(0, -104), 38 * s, 4 * s, 0, Ad(io, .8f * al));
                 foreach (int sd in new[] { -1, 1 }) Tri(Lc(sd * 11, -130), 8 * s, 30 * s, f * sd * .5f, Ad(ik, .9f * al));
                 Box(Lc(5, -98), 17 * s, 10 * s, 0, new Color(70, 10, 20) * al);
             }
-            else if (wr) { Tri(Lc(0, -124), 64 * s, 28 * s, 0, Color.Lerp(fi, io * al, .20f)); }
+            else if (archer) { Tri(Lc(0, -124), 64 * s, 28 * s, 0, Color.Lerp(fi, io * al, .20f)); }
             else Box(Lc(0, -109), 25 * s, 4 * s, 0, Ad(ik, .8f * al));
             if (e.Boss) foreach (int sd in new[] { -1, 1 }) Tri(Lc(sd * 13, -138), 12 * s, 46 * s, f * sd * .45f, Ad(ik, .95f * al));
             Vector2 eye = Lc(6, -107);
@@ -403,7 +403,7 @@ namespace Mellavo
                 for (int k = 0; k < 2; k++) { Vector2 t0 = Lc(14 + k * 3, -72 + k * 4), p = t0 + new Vector2(MathF.Cos(f > 0 ? a + k * 1.2f : 3.14159f - (a + k * 1.2f)), MathF.Sin(a + k * 1.2f)) * 44 * s; Ln(t0, p, 3.5f * s, new Color(232, 240, 255) * al); Glow(p, 22 * s, Ad(ik, (e.State == 2 ? .8f : .4f) * al)); }
                 Ln(hd, hand, 8 * s, fi);
             }
-            else if (arc || e.Boss) // katana
+            else if (samurai || e.Boss) // katana
             {
                 float a = e.State == 1 ? -2.1f : (e.State == 3 && e.Timer > .35f && !e.Boss) || (e.State == 5) ? 1.1f : .5f;
                 Vector2 tip = hand + new Vector2(MathF.Cos(f > 0 ? a : 3.14159f - a), MathF.Sin(a)) * (e.Boss ? 125 : 100) * s;
