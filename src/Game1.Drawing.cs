@@ -465,8 +465,7 @@ namespace Mellavo
             for (int i = 0; i < 120; i++)           // level ambient: motes, ash or embers
             {
                 bool m = i % 4 != 0;
-                float fx = cam + amb[i, 0];
-                Glow(fx, amb[i, 1] + camY, amb[i, 4] * (m ? 3 : 2), Ad(th.Style == 0 ? new Color(200, 255, 120) : th.Style == 1 ? new Color(150, 220, 255) : new Color(255, 150, 50), m ? .7f : .4f));
+                Glow(cam + amb[i, 0], amb[i, 1] + camY, amb[i, 4] * (m ? 3 : 2), Ad(th.Style == 0 ? new Color(200, 255, 120) : th.Style == 1 ? new Color(150, 220, 255) : new Color(255, 150, 50), m ? .7f : .4f));
             }
             foreach (var k in clones) Reaper(k.X, G, k.Facing, Cl(k.Lifetime, 0, .7f), k.Time, k.MoveSpeed * 300 * k.Facing, false, k.AttackTime >= 0 ? k.AttackTime / .28f : -1, 0, false, CY, 1, true);
             foreach (var e in en) if (e.X > cam - 300 && e.X < cam + W + 300) DrawFoe(e);

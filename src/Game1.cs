@@ -72,8 +72,8 @@ namespace Mellavo
         SoundEffect MakeSong(int th)
         {
             float[] tempo = { 64, 56, 82 };
-            float b = tempo[th]; float bd = 60f / b; int bars = 32;
-            int n = (int)(bars * bd * 22050); float dur = n / 22050f;
+            float b = tempo[th]; float bd = 60f / b; int beats = 32;
+            int n = (int)(beats * bd * 22050); float dur = n / 22050f;
             float Q(float db) => MathF.Round(db * dur) / dur; // frequencies snap to whole cycles over the loop -> seamless
             float[] m = new float[n]; Random nz = new Random(300 + th);
             float root = new float[] { 55f, 51.91f, 58.27f }[th];
@@ -92,9 +92,9 @@ namespace Mellavo
                 m[i] = (float)(tone * 0.22 + sh + br * 4 * (0.4 + 0.6 * trem * trem) * 0.35);
             }
             // 2) drum hits per beat: strong every 4th beat, softer two beats later, a light extra hit on the later levels
-            for (int sb = 0; sb < bars; sb++)
+            for (int beat = 0; beat < beats; beat++)
             {
-                int start = (int)(sb * bd * 22050); int kind = (sb % 4 == 0) ? 2 : (sb % 4 == 2) ? 1 : ((th > 0 && sb % 4 == 3) ? 3 : 0);
+                int start = (int)(beat * bd * 22050); int kind = (beat % 4 == 0) ? 2 : (beat % 4 == 2) ? 1 : ((th > 0 && beat % 4 == 3) ? 3 : 0);
                 if (kind == 0) continue; float amp = kind == 2 ? 0.75f : (kind == 1 ? 0.45f : 0.2f);
                 int len = 11025; double ph = 0;
                 for (int k = 0; k < len; k++)
@@ -106,7 +106,7 @@ namespace Mellavo
                 }
             }
             // 3) melodic plucks on half beats from a minor pentatonic (no leading tone), sine with two harmonics
-            for (int p = 0; p < bars * 2; p++)
+            for (int p = 0; p < beats * 2; p++)
             {
                 if (nz.NextDouble() > (th == 2 ? 0.45 : 0.28)) continue;
                 double fq = root * 8 * Math.Pow(2, pent[nz.Next(5)] / 12.0) * (nz.Next(3) == 0 ? 2 : 1);
@@ -253,8 +253,8 @@ namespace Mellavo
             Sfx(P.Combo == 2 ? "slash3" : "slash", P.X);
             foreach (var e in en)
             {
-                float fx = (e.X - P.X) * P.Facing;
-                if (fx > -40 && fx < range + 20 * e.Scale && Math.Abs(e.Y - P.Y) < 160) HitE(e, d * (1 + lv * .05f), P.Facing * (P.Combo == 2 ? 700 : 380));
+                float ahead = (e.X - P.X) * P.Facing;
+                if (ahead > -40 && ahead < range + 20 * e.Scale && Math.Abs(e.Y - P.Y) < 160) HitE(e, d * (1 + lv * .05f), P.Facing * (P.Combo == 2 ? 700 : 380));
             }
             foreach (var z in proj)
             {
