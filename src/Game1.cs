@@ -225,7 +225,7 @@ namespace Mellavo
         {
             if (P.Inv > 0 || P.Dash > 0 || P.Dead || ult > 0) return;
             P.Health -= d; P.Inv = .9f; P.VelocityX = dir * 380; P.VelocityY = -300; P.Ground = false; P.Combo = 0; P.Attack = 0; P.Charge = 0;
-            shake = 16; flash = .35f; hitstop = .06f; Burst(P.X, P.Y - 70, 24, RD, 420, 4, G, .6f);
+            shake = 16; flash = .35f; hitstop = .06f; Burst(P.X, P.Y - 70, 24, RD, 420, 4, 600, .6f);
             Sfx("hurt", P.X); if (P.Health <= 0) Die();
         }
         void HitE(Enemy e, float d, float kx)
@@ -249,7 +249,7 @@ namespace Mellavo
         {
             float range = P.Combo == 2 ? 240 : 185, d = new[] { 12f, 14f, 28f }[P.Combo];
             Arc(P.X, P.Y - 70, P.Facing, range * (P.Combo == 2 ? 1.1f : 0.9f), P.Combo == 2 ? VI : CY, .25f, new[] { -.35f, .35f, 0 }[P.Combo]);
-            if (P.Combo == 2) { Ring(P.X, P.Y - 60, 190, VI, .4f); Burst(P.X + P.Facing * 90, P.Y - 70, 28, VI, 520, 4, G, .6f); }
+            if (P.Combo == 2) { Ring(P.X, P.Y - 60, 190, VI, .4f); Burst(P.X + P.Facing * 90, P.Y - 70, 28, VI, 520, 4, 600, .6f); }
             Sfx(P.Combo == 2 ? "slash3" : "slash", P.X);
             foreach (var e in en)
             {
@@ -259,13 +259,13 @@ namespace Mellavo
             foreach (var z in proj)
             {
                 if (z.IsPlayerOwned || z.Key == "pillar") continue;
-                if (Math.Abs(z.X - P.X) < range && Math.Abs(z.Y - (P.Y - 70)) < 120) { z.Life = 0; P.Energy = Math.Min(100, P.Energy + 6); Burst(z.X, z.Y, 14, CY, 300, 3, G, .6f); }
+                if (Math.Abs(z.X - P.X) < range && Math.Abs(z.Y - (P.Y - 70)) < 120) { z.Life = 0; P.Energy = Math.Min(100, P.Energy + 6); Burst(z.X, z.Y, 14, CY, 300, 3, 600, .6f); }
             }
         }
         void Explode(Proj p)
         {
             float rr = 210 * p.Radius / 30; Ring(p.X, p.Y, rr, CY, .5f); Ring(p.X, p.Y, rr * .6f, WH, .35f);
-            Burst(p.X, p.Y, 80, CY, 800, 5, 100, .8f); Burst(p.X, p.Y, 30, WH, G, 3, 0, .5f); shake = 24; flash = .2f; hitstop = .08f;
+            Burst(p.X, p.Y, 80, CY, 800, 5, 100, .8f); Burst(p.X, p.Y, 30, WH, 600, 3, 0, .5f); shake = 24; flash = .2f; hitstop = .08f;
             Sfx("ras", p.X);
             foreach (var e in en) if (Math.Abs(e.X - p.X) < rr + 20 && Math.Abs(e.Y - p.Y) < rr) HitE(e, p.Damage, Sg(e.X - p.X) * 600);
         }
@@ -453,7 +453,7 @@ namespace Mellavo
                 P.Run = P.Ground && Math.Abs(P.VelocityX) > 60;
                 if (P.Ground && P.Y >= G - 6) foreach (var s in L.Spikes) if (P.X > s.X && P.X < s.Y) { HurtP(30, -P.Facing); P.VelocityY = -620; }
                 if (P.Run || P.Dash > 0 || P.Attack > 0) if (rnd.NextDouble() < .6) Smoke(P.X - P.Facing * Rf(10, 34), P.Y - Rf(0, 50), -P.Facing * Rf(20, 70));
-                if (Pr(Keys.LeftShift) || Pr(Keys.RightShift)) if (P.DashCooldown <= 0) { P.Dash = .17f; P.DashCooldown = .65f; P.Inv = Math.Max(P.Inv, .3f); Burst(P.X, P.Y - 60, 22, PU, 300, 4, G, .6f); Sfx("dash", P.X); }
+                if (Pr(Keys.LeftShift) || Pr(Keys.RightShift)) if (P.DashCooldown <= 0) { P.Dash = .17f; P.DashCooldown = .65f; P.Inv = Math.Max(P.Inv, .3f); Burst(P.X, P.Y - 60, 22, PU, 300, 4, 600, .6f); Sfx("dash", P.X); }
                 if (P.Attack > 0)
                 {
                     float dur = P.Combo == 2 ? .42f : .28f; P.AttackTimer += dt; P.Attack -= dt;

@@ -113,7 +113,7 @@ namespace Mellavo
                     L.Spikes.Add(new Vector2(x, x + w));
                     L.Plats.Add(new Plat { X = x + w / 2 - 110, Y = 430, Width = 220 });
                     L.Souls.Add(new Soul { X = x + w / 2, Y = 360 });
-                    x += w + G;
+                    x += w + 600;
                     L.Foes.Add(Mk(0, x - 150, lv));
                     break;
                 }
@@ -141,7 +141,7 @@ namespace Mellavo
             // a gap is a wall and they turn around at it.
             foreach (var f in L.Foes)
             {
-                float a = 0f, b = L.GateX + G;
+                float a = 0f, b = L.GateX + 600;
                 foreach (var gp in L.Gaps)
                     if (gp.Y <= f.X) a = Math.Max(a, gp.Y);
                     else if (gp.X >= f.X) b = Math.Min(b, gp.X);
