@@ -137,7 +137,7 @@ namespace Mellavo
         KeyboardState cur, prev;
         string state = "title";
         float t = 0, shake, hitstop, cam, camY, flash, ult, banT, winT; string banS = "";
-        int lv = 0, kills = 0; // the level persists via %AppData%\Kadaya\save.txt
+        int lv = 0, kills = 0; // the level persists via %AppData%\Mellavo\save.txt
         bool ultHit = true;
         Player P = new Player();
         List<Enemy> en = new List<Enemy>();
@@ -425,7 +425,7 @@ namespace Mellavo
         void UpdatePlay(float dt)
         {
             if (banT > 0) banT -= dt;
-            bool al = Dn(Keys.A) || Dn(Keys.Left); int mx = (Dn(Keys.D) || Dn(Keys.Right) ? 1 : 0) - (al ? 1 : 0);
+            int mx = (Dn(Keys.D) || Dn(Keys.Right) ? 1 : 0) - (Dn(Keys.A) || Dn(Keys.Left) ? 1 : 0);
             if (!P.Dead)
             {
                 P.Inv -= dt; P.DashCooldown -= dt; P.KunaiCooldown -= dt; P.ComboTimer -= dt;
