@@ -42,7 +42,7 @@ namespace Mellavo.Legacy
             lvl.Foes.Add(NewFoe(5350, 2, 600)); lvl.Foes.Add(NewFoe(5500, 1, 600)); lvl.Foes.Add(NewFoe(5650, 0, 600));
             var boss = new Enemy { Type = 2, Boss = true, Kind = n, X = 6750, Y = 600, MaxGap = 6300, MaxHp = 600f + n * 100f, Hp = 600f + n * 100f, Speed = 230 + n * 20 };
             lvl.Foes.Add(boss);
-            for (int y = 110; y <= 560; y += 90) lvl.Spikes.Add(new Vector2(6060f + lvl.Foes.Count % 2 * 0, 6061));
+            for (int y = 110; y <= 560; y += 90) lvl.Spikes.Add(new Vector2(6060, 6061));
             for (int s = 0; s < 6; s++) { float x0 = s < 3 ? 2200 + s * 300 : 5200 + (s - 3) * 260; float x1 = s < 3 ? x0 + 90 : x0 + 120; lvl.Spikes.Add(new Vector2(x0, x1)); }
             for (int s = 0; s < 7; s++) lvl.Souls.Add(new Soul { X = 5750 + s * 75, Y = 540 });
             return lvl;
