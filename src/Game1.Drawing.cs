@@ -305,17 +305,17 @@ namespace Mellavo
                 if (run || at >= 0) Ln(eye, Lc(ex - 24 - lean * .6f, -120), 2.2f * s, Ad(ti, 0.5f * a));
             }
             float ang = ScytheAng(at, cb, chg, air, run, tt);
-            var geom = ScytheGeom(X, Y, f, s, ang, at, out Vector2 fp, out Vector2 handUp, out Vector2 handBot); // haft + bent neck + wide curved blade
+            var geom = ScytheGeom(X, Y, f, s, ang, at, out Vector2 hand, out Vector2 pole0, out Vector2 pole1); // haft + bent neck + wide curved blade
             Vector2 hOut = Lc(10, -100), wr = Lc(-4, -98);
-            Vector2 wnrm = Vector2.Normalize(handBot - handUp); // one hand at the neck, the other gripping further down the haft
-            Vector2 grip = fp - wnrm * 52f * s;
-            Vector2 gut = (hOut + fp) / 2 + new Vector2(0, 12f * s);
+            Vector2 wnrm = Vector2.Normalize(pole1 - pole0); // one hand at the neck, the other gripping further down the haft
+            Vector2 grip = hand - wnrm * 52f * s;
+            Vector2 gut = (hOut + hand) / 2 + new Vector2(0, 12f * s);
             Vector2 elb = (wr + grip) / 2 + new Vector2(0, 12f * s);
             Ln(wr, elb, 8 * s, body); Ln(elb, grip, 7 * s, body); // arms stay covered by the robe
             Circ(grip, 5f * s, new Color(216, 208, 190) * a);
-            Ln(handUp, handBot, 5.5f * s, new Color(46, 38, 60) * a); // the haft, dark with glowing bands
-            for (int i = 1; i <= 3; i++) { Vector2 bp = Vector2.Lerp(handUp, handBot, i * 0.22f); Circ(bp, 2.4f * s, Ad(ti, 0.8f * a)); }
-            Circ(handBot, 6 * s, new Color(90, 80, 110) * a); // heavy pommel end-ball
+            Ln(pole0, pole1, 5.5f * s, new Color(46, 38, 60) * a); // the haft, dark with glowing bands
+            for (int i = 1; i <= 3; i++) { Vector2 bp = Vector2.Lerp(pole0, pole1, i * 0.22f); Circ(bp, 2.4f * s, Ad(ti, 0.8f * a)); }
+            Circ(pole1, 6 * s, new Color(90, 80, 110) * a); // heavy pommel end-ball
             for (int i = 0; i < 12; i++) // the smooth black blade: thick back fading into a scythe edge
             {
                 float u = i / 11f, wThick = (14f * MathF.Pow(1f - u, 0.8f) + 1.6f) * s;
@@ -324,8 +324,8 @@ namespace Mellavo
             }
             Glow(geom[12], 30 * s, Ad(ti, 0.9f * a)); // glowing blade tip
             Glow(geom[6], (at >= 0 ? 60 : 30) * s, Ad(ti, (at >= 0 ? .55f : .25f) * a)); // glow at the bend
-            Ln(hOut, gut, 9 * s, body); Ln(gut, fp, 8 * s, body); // the arm reaching the hand at the neck
-            Circ(fp, 5.5f * s, new Color(216, 208, 190) * a);
+            Ln(hOut, gut, 9 * s, body); Ln(gut, hand, 8 * s, body); // the arm reaching the hand at the neck
+            Circ(hand, 5.5f * s, new Color(216, 208, 190) * a);
         }
 
         void DrawFoe(Enemy e)
